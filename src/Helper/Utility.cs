@@ -71,7 +71,7 @@ namespace TwinsOrNotRobot.Helper
 			};
 
 			// Get the response.
-			HttpResponseMessage response = client.GetAsync(url).GetAwaiter().GetResult();
+			HttpResponseMessage response = client.GetAsync(ServiceUrl(url)).GetAwaiter().GetResult();
 			response.EnsureSuccessStatusCode();
 
 			return response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
@@ -106,13 +106,25 @@ namespace TwinsOrNotRobot.Helper
 						content.Add(new StreamContent(streamImageR), "uploadImgR", "uploadImgR.jpg");
 					}
 
-					var httpResponse = await httpClient.PostAsync(fileUploadUrl, content);
+					var httpResponse = await httpClient.PostAsync(ServiceUrl(fileUploadUrl), content);
 					return httpResponse.IsSuccessStatusCode;
 				}
 				return false;
 			} catch {
 				return false;
 			}
+		}
+
+		/// <summary>
+		/// With the SERVICE_HOST setting (such as http://127.0.0.1:5080), requests go to that host
+		/// instead, with the same path and query.
+		/// </summary>
+		public static string ServiceUrl(string url) {
+			var host = Environment.GetEnvironmentVariable("SERVICE_HOST");
+			if(string.IsNullOrEmpty(host))
+				return url;
+			var service = new Uri(host);
+			return new UriBuilder(url) { Scheme = service.Scheme, Host = service.Host, Port = service.Port }.Uri.AbsoluteUri;
 		}
 
 		public static T DeserializeJson<T>(string json) {
