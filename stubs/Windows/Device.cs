@@ -88,6 +88,7 @@ namespace Device
         private Dictionary<string, string> shown = new Dictionary<string, string>();
         private object shownPage;
         private bool pickerOpen;
+        private bool navigated;
         private Uri signInCallback;
 
         static Handset() { DiagnosticListener.AllListeners.Subscribe(new HttpWatch()); }
@@ -168,6 +169,12 @@ namespace Device
         {
             lock (said) said.AppendLine(line);
             if (console) Console.WriteLine(line);
+        }
+
+        internal void Navigated(Type page, Windows.UI.Xaml.Navigation.NavigationMode mode)
+        {
+            navigated = true;
+            Say("navigate: " + page.Name + (mode == Windows.UI.Xaml.Navigation.NavigationMode.Back ? " (back)" : ""));
         }
 
         internal void OpenPicker(IList<string> types)
@@ -256,7 +263,7 @@ namespace Device
             {
                 var page = (Window.Content as Frame)?.Content ?? Window.Content;
                 var now = Elements().Where(x => x.Visible).GroupBy(x => x.Key).ToDictionary(g => g.Key, g => Describe(g.First().Element));
-                if (page != shownPage)
+                if (page != shownPage || navigated)
                 {
                     lines.AppendLine("page: " + page?.GetType().Name);
                     foreach (var item in now) lines.AppendLine("  " + item.Key + ": " + item.Value);
@@ -268,6 +275,7 @@ namespace Device
                 }
                 shown = now;
                 shownPage = page;
+                navigated = false;
             }).Wait();
             if (console) Console.Write(lines);
             string output;
@@ -288,13 +296,14 @@ namespace Device
         private static void Walk(UIElement e, string prefix, string key, bool visible, List<(string, UIElement, bool)> list)
         {
             visible = visible && e.Visibility == Visibility.Visible;
-            if (!string.IsNullOrEmpty((e as FrameworkElement)?.Name)) key = prefix + ((FrameworkElement)e).Name;
+            bool named = !string.IsNullOrEmpty((e as FrameworkElement)?.Name);
+            if (named) key = prefix + ((FrameworkElement)e).Name;
             if (e is UserControl && !(e is Page)) { key ??= prefix + e.GetType().Name; prefix = key + "."; }
             if (key != null) list.Add((key, e, visible));
             int i = 0;
             foreach (var kid in e.Kids)
             {
-                Walk(kid, prefix, e is Panel && key != null ? key + "/" + i : null, visible, list);
+                Walk(kid, prefix, e is Panel && named ? key + "/" + i : null, visible, list);
                 i++;
             }
         }

@@ -308,6 +308,7 @@ namespace Windows.UI.Xaml.Controls
             }
             page.Frame = this;
             Content = page;
+            Handset.Current.Navigated(type, mode);
             this.parameter = parameter;
             page.OnNavigatedTo(new NavigationEventArgs(type, parameter, mode));
             Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => { if (Content == page) Handset.RaiseLoaded(page); });
