@@ -57,9 +57,10 @@ public abstract class PhoneTest : IClassFixture<Services>, IDisposable
     protected readonly Services services;
     protected readonly Handset phone;
 
-    protected PhoneTest(Services services)
+    protected PhoneTest(Services services, string culture = "en-US")
     {
         this.services = services;
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo(culture);
         Environment.SetEnvironmentVariable("SERVICE_HOST", services.Url);
         App.faceLeft = App.faceRight = null; // as in a new process
         phone = Handset.Start(() => new App());
@@ -69,6 +70,9 @@ public abstract class PhoneTest : IClassFixture<Services>, IDisposable
     protected string Do(params string[] commands) => commands.Select(phone.Do).ToList().Last();
 
     protected string Pick(string tap, string image) => Do(tap, "pick " + services[image]);
+
+    /// <summary>Compares two photos from the phone and returns what ResultPage showed.</summary>
+    protected string Compare() => Pick("tap AddFromPhoto", "one.png") is var _ ? Pick("tap AddFromPhoto", "small.png") : null;
 
     public void Dispose() => phone.Stop();
 }
