@@ -307,7 +307,7 @@ namespace TwinsOrNotRobot
 
         private void ShowError()
         {
-            if (proStep == ProcessStep.StepImageSelectLeft)
+            if (proStep == ProcessStep.StepImageSelectLeft || proStep == ProcessStep.StepBingSearchLeft)
             {
                 proStep = ProcessStep.StepDetectErrorLeft;
             }

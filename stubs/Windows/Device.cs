@@ -52,12 +52,17 @@ namespace Device
         public Task<bool> Run(Action action)
         {
             var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            if (queue.IsAddingCompleted) return done.Task; // the phone is off: nothing runs any more
             Interlocked.Increment(ref pending);
-            queue.Add(() =>
+            try
             {
-                try { action(); done.SetResult(true); }
-                catch (Exception e) { done.SetException(e); throw; }
-            });
+                queue.Add(() =>
+                {
+                    try { action(); done.SetResult(true); }
+                    catch (Exception e) { done.SetException(e); throw; }
+                });
+            }
+            catch (InvalidOperationException) { Interlocked.Decrement(ref pending); }
             return done.Task;
         }
 
