@@ -32,6 +32,16 @@ public class FaceTests : PhoneTest
     }
 
     [Fact]
+    public void UnlikeFacesFillThePartOfTheBarTheirConfidenceGives()
+    {
+        Pick("tap AddFromPhoto", "one.png");
+        var shown = Pick("tap AddFromPhoto", "ring.png");
+        Assert.Matches("ResultInfo: TextBlock \"Somewhat alike \\(\\d+\\)\"", shown);
+        Assert.Contains("ResultTextBolck: TextBlock \"80%\" margin=178.8,0,0,0", shown);
+        Assert.Contains("ResultBar: Border width=268.8", shown);
+    }
+
+    [Fact]
     public void SeveralFacesAreChosenByTapThenCompared()
     {
         var shown = Pick("tap AddFromPhoto", "two.png");
