@@ -51,7 +51,11 @@ public sealed class Services : IDisposable
         new ImageWriter().WritePng(pixels, w, h, ColorComponents.RedGreenBlue, file);
     }
 
-    public void Dispose() => server.StopAsync().Wait();
+    public void Dispose()
+    {
+        server.StopAsync().Wait();
+        Directory.Delete(Folder, true);
+    }
 }
 
 /// <summary>Each test starts the app through App on the stand-in phone, as the device does.</summary>

@@ -79,7 +79,6 @@ namespace Microsoft.ProjectOxford.Face.Contract
 
     public class VerifyResult
     {
-        public bool IsIdentical { get; set; }
         public double Confidence { get; set; }
     }
 }

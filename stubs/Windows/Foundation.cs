@@ -59,7 +59,6 @@ namespace Windows.Foundation
     {
         public static AsyncOp<T> From<T>(Task<T> task) => new AsyncOp<T>(task);
         public static AsyncOp<T> Done<T>(T value) => new AsyncOp<T>(Task.FromResult(value));
-        public static AsyncOp<bool> From(Task task) => new AsyncOp<bool>(task.ContinueWith(t => { t.GetAwaiter().GetResult(); return true; }, TaskContinuationOptions.ExecuteSynchronously));
     }
 }
 

@@ -10,9 +10,9 @@ using Windows.Storage.Streams;
 
 namespace Windows.Storage
 {
-    public enum FileAccessMode { Read, ReadWrite }
-    public enum CreationCollisionOption { GenerateUniqueName, ReplaceExisting, FailIfExists, OpenIfExists }
-    public enum NameCollisionOption { GenerateUniqueName, ReplaceExisting, FailIfExists }
+    public enum FileAccessMode { ReadWrite }
+    public enum CreationCollisionOption { GenerateUniqueName, OpenIfExists }
+    public enum NameCollisionOption { GenerateUniqueName }
 
     public sealed class StorageFile
     {
@@ -28,14 +28,14 @@ namespace Windows.Storage
         }
 
         public IAsyncOperation<IRandomAccessStream> OpenAsync(FileAccessMode mode) =>
-            Async.Done<IRandomAccessStream>(new RandomAccessStream(mode == FileAccessMode.Read ? File.OpenRead(Path) : new FileStream(Path, FileMode.OpenOrCreate, FileAccess.ReadWrite)));
+            Async.Done<IRandomAccessStream>(new RandomAccessStream(new FileStream(Path, FileMode.OpenOrCreate, FileAccess.ReadWrite)));
 
         public IAsyncOperation<IRandomAccessStreamWithContentType> OpenReadAsync() =>
             Async.Done<IRandomAccessStreamWithContentType>(new RandomAccessStream(File.OpenRead(Path)));
 
         public IAsyncOperation<StorageFile> CopyAsync(StorageFolder folder, string name, NameCollisionOption option)
         {
-            var target = StorageFolder.Target(folder.Path, name, option == NameCollisionOption.GenerateUniqueName, option == NameCollisionOption.FailIfExists);
+            var target = StorageFolder.Target(folder.Path, name, option == NameCollisionOption.GenerateUniqueName);
             File.Copy(Path, target, true);
             return Async.Done(new StorageFile(target));
         }
@@ -47,19 +47,18 @@ namespace Windows.Storage
         public string Path { get; }
 
         public IAsyncOperation<StorageFolder> CreateFolderAsync(string name, CreationCollisionOption option) =>
-            Async.Done(new StorageFolder(Target(Path, name, option == CreationCollisionOption.GenerateUniqueName, option == CreationCollisionOption.FailIfExists)));
+            Async.Done(new StorageFolder(Target(Path, name, option == CreationCollisionOption.GenerateUniqueName)));
 
         public IAsyncOperation<StorageFile> CreateFileAsync(string name, CreationCollisionOption option)
         {
-            var path = Target(Path, name, option == CreationCollisionOption.GenerateUniqueName, option == CreationCollisionOption.FailIfExists);
-            if (option != CreationCollisionOption.OpenIfExists || !File.Exists(path)) File.WriteAllBytes(path, new byte[0]);
+            var path = Target(Path, name, option == CreationCollisionOption.GenerateUniqueName);
+            if (!File.Exists(path)) File.WriteAllBytes(path, new byte[0]);
             return Async.Done(new StorageFile(path));
         }
 
-        internal static string Target(string folder, string name, bool unique, bool fail)
+        internal static string Target(string folder, string name, bool unique)
         {
             var path = global::System.IO.Path.Combine(folder, name);
-            if (fail && (File.Exists(path) || Directory.Exists(path))) throw new IOException("Already exists: " + path);
             for (int i = 2; unique && (File.Exists(path) || Directory.Exists(path)); i++)
                 path = global::System.IO.Path.Combine(folder, global::System.IO.Path.GetFileNameWithoutExtension(name) + " (" + i + ")" + global::System.IO.Path.GetExtension(name));
             return path;

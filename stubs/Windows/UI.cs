@@ -22,14 +22,13 @@ namespace Windows.UI
 
 namespace Windows.UI.Core
 {
-    public enum CoreDispatcherPriority { Low = -1, Normal = 0, High = 1 }
+    public enum CoreDispatcherPriority { Normal = 0 }
     public delegate void DispatchedHandler();
 
     public sealed class CoreDispatcher
     {
         internal CoreDispatcher(UiThread thread) { Thread = thread; }
         internal UiThread Thread { get; }
-        public bool HasThreadAccess => Thread.IsCurrent;
         public IAsyncAction RunAsync(CoreDispatcherPriority priority, DispatchedHandler agileCallback) => Async.From(Thread.Run(() => agileCallback()));
     }
 
@@ -45,7 +44,7 @@ namespace Windows.UI.Core
 
 namespace Windows.UI.Popups
 {
-    public interface IUICommand { string Label { get; } }
+    public interface IUICommand { }
 
     public sealed class MessageDialog
     {
@@ -62,7 +61,7 @@ namespace Windows.UI.Popups
 
 namespace Windows.System
 {
-    public enum VirtualKey { None = 0, Enter = 13 }
+    public enum VirtualKey { Enter = 13 }
 
     public static class Launcher
     {
@@ -109,27 +108,19 @@ namespace Windows.ApplicationModel.Core
 
 namespace Windows.ApplicationModel.Activation
 {
-    public enum ActivationKind { Launch = 0, Protocol = 4, PickFileContinuation = 1002, WebAuthenticationBrokerContinuation = 1004 }
+    public interface IActivatedEventArgs { }
 
-    public interface IActivatedEventArgs { ActivationKind Kind { get; } }
-
-    public sealed class LaunchActivatedEventArgs : IActivatedEventArgs
-    {
-        public ActivationKind Kind => ActivationKind.Launch;
-        public string Arguments => "";
-    }
+    public sealed class LaunchActivatedEventArgs : IActivatedEventArgs { }
 
     public sealed class FileOpenPickerContinuationEventArgs : IActivatedEventArgs
     {
         internal FileOpenPickerContinuationEventArgs(IReadOnlyList<StorageFile> files) { Files = files; }
-        public ActivationKind Kind => ActivationKind.PickFileContinuation;
         public IReadOnlyList<StorageFile> Files { get; }
     }
 
     public sealed class WebAuthenticationBrokerContinuationEventArgs : IActivatedEventArgs
     {
         internal WebAuthenticationBrokerContinuationEventArgs(WebAuthenticationResult result) { WebAuthenticationResult = result; }
-        public ActivationKind Kind => ActivationKind.WebAuthenticationBrokerContinuation;
         public WebAuthenticationResult WebAuthenticationResult { get; }
     }
 
@@ -137,14 +128,13 @@ namespace Windows.ApplicationModel.Activation
     public sealed class ProtocolActivatedEventArgs : IActivatedEventArgs
     {
         public ProtocolActivatedEventArgs(Uri uri) { Uri = uri; }
-        public ActivationKind Kind => ActivationKind.Protocol;
         public Uri Uri { get; }
     }
 }
 
 namespace Windows.Security.Authentication.Web
 {
-    public enum WebAuthenticationStatus { Success, UserCancel, ErrorHttp }
+    public enum WebAuthenticationStatus { Success, UserCancel }
 
     public sealed class WebAuthenticationResult
     {

@@ -111,8 +111,7 @@ namespace Windows.UI.Xaml.Navigation
 
     public sealed class NavigationEventArgs
     {
-        internal NavigationEventArgs(Type type, object parameter, NavigationMode mode) { SourcePageType = type; Parameter = parameter; NavigationMode = mode; }
-        public Type SourcePageType { get; }
+        internal NavigationEventArgs(object parameter, NavigationMode mode) { Parameter = parameter; NavigationMode = mode; }
         public object Parameter { get; }
         public NavigationMode NavigationMode { get; }
     }
@@ -243,7 +242,7 @@ namespace Windows.UI.Xaml.Controls
         }
     }
 
-    public sealed class ScrollViewerViewChangedEventArgs : EventArgs { public bool IsIntermediate => false; }
+    public sealed class ScrollViewerViewChangedEventArgs : EventArgs { }
 
     public class ScrollViewer : ContentControl
     {
@@ -304,13 +303,13 @@ namespace Windows.UI.Xaml.Controls
             if (old != null)
             {
                 if (mode == NavigationMode.New) BackStack.Add(new PageStackEntry(old.GetType(), this.parameter));
-                old.OnNavigatedFrom(new NavigationEventArgs(type, parameter, mode));
+                old.OnNavigatedFrom(new NavigationEventArgs(parameter, mode));
             }
             page.Frame = this;
             Content = page;
             Handset.Current.Navigated(type, mode);
             this.parameter = parameter;
-            page.OnNavigatedTo(new NavigationEventArgs(type, parameter, mode));
+            page.OnNavigatedTo(new NavigationEventArgs(parameter, mode));
             Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => { if (Content == page) Handset.RaiseLoaded(page); });
             return true;
         }
