@@ -20,8 +20,7 @@ public class FaceTests : PhoneTest
     [Fact]
     public void SecondPhotoIsComparedOnResultPage()
     {
-        Pick("tap AddFromPhoto", "one.png");
-        var shown = Pick("tap AddFromPhoto", "small.png");
+        var shown = Compare();
         Assert.Contains("page: ResultPage", shown);
         Assert.Contains("ResultTextBolck: TextBlock \"100%\"", shown);
         Assert.Contains("ResultBar: Border width=336", shown);
@@ -91,8 +90,7 @@ public class FaceTests : PhoneTest
     [Fact]
     public void HelpImproveSubmitsTheLocalPhotosAndCancelCloses()
     {
-        Pick("tap AddFromPhoto", "one.png");
-        Pick("tap AddFromPhoto", "small.png");
+        Compare();
         Assert.Contains("+ SubmitPhoto", Do("tap HelpImprove/0"));
         Assert.Contains("- SubmitPhoto", Do("tap CancelPhoto"));
         Do("tap HelpImprove/0");
@@ -105,8 +103,7 @@ public class FaceTests : PhoneTest
     [Fact]
     public void TryAnotherOpensMainPageWithBothFacesCleared()
     {
-        Pick("tap AddFromPhoto", "one.png");
-        Pick("tap AddFromPhoto", "small.png");
+        Compare();
         var shown = Do("tap TryAnotherButton");
         Assert.Contains("page: MainPage", shown);
         Assert.Contains("AddPicButton: HyperlinkButton \"Add a picture\"", shown);

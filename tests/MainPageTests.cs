@@ -84,8 +84,7 @@ public class MainPageTests : PhoneTest
     public void TryAnotherStartsOverAndAResultPhotoIsChosenAgain()
     {
         OpenMainPage();
-        Pick("tap AddFromPhoto", "one.png");
-        Pick("tap AddFromPhoto", "small.png");
+        Compare();
         Assert.Contains("+ LeftImageSelect", Do("tap ImageL"));
         Pick("tap AddFromPhotoL", "small.png");
         var shown = Do("show");
@@ -103,8 +102,7 @@ public class MainPageTests : PhoneTest
         OpenMainPage();
         Assert.Contains("+ ImproveBorder: Border", Do("tap PSContent"));
         Assert.Contains("- ImproveBorder", Do("tap ImproveBorder"));
-        Pick("tap AddFromPhoto", "one.png");
-        Pick("tap AddFromPhoto", "small.png");
+        Compare();
         int before = Directory.CreateDirectory(services["uploads"]).GetFiles().Length;
         Assert.Contains("+ SubmitPhoto", Do("tap HelpImprove/0"));
         Assert.Contains("- HelpImprove", Do("tap SubmitPhoto"));
@@ -115,8 +113,7 @@ public class MainPageTests : PhoneTest
     public void BackButtonStepsBackThroughTheStatesThenLeaves()
     {
         OpenMainPage();
-        Pick("tap AddFromPhoto", "one.png");
-        Pick("tap AddFromPhoto", "small.png");
+        Compare();
         var shown = Do("back");
         Assert.Contains("- ResultZone", shown);
         Assert.Contains("+ stepTwoTip", shown);

@@ -79,7 +79,11 @@ public abstract class PhoneTest : IClassFixture<Services>, IDisposable
     protected string Pick(string tap, string image) => Do(tap, "pick " + services[image]);
 
     /// <summary>Compares two photos from the phone and returns what ResultPage showed.</summary>
-    protected string Compare() => Pick("tap AddFromPhoto", "one.png") is var _ ? Pick("tap AddFromPhoto", "small.png") : null;
+    protected string Compare()
+    {
+        Pick("tap AddFromPhoto", "one.png");
+        return Pick("tap AddFromPhoto", "small.png");
+    }
 
     public void Dispose() => phone.Stop();
 }

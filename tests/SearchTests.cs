@@ -42,8 +42,7 @@ public class SearchTests : PhoneTest
     [Fact]
     public void ResultPhotoIsReplacedFromTheSearch()
     {
-        Pick("tap AddFromPhoto", "one.png");
-        Pick("tap AddFromPhoto", "small.png");
+        Compare();
         Do("tap ImageR", "tap AddFormBingButtonR");
         Search("dogs");
         Do("scroll sc 0");
