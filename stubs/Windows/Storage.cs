@@ -93,14 +93,13 @@ namespace Windows.Storage.Streams
         public uint Length => (uint)Data.Length;
     }
 
-    public interface IRandomAccessStream : IDisposable { ulong Size { get; } }
+    public interface IRandomAccessStream : IDisposable { }
     public interface IRandomAccessStreamWithContentType : IRandomAccessStream { }
 
     public class RandomAccessStream : IRandomAccessStreamWithContentType
     {
         internal RandomAccessStream(Stream stream) { Stream = stream; }
         internal Stream Stream { get; }
-        public ulong Size => (ulong)Stream.Length;
         public void Dispose() => Stream.Dispose();
     }
 
