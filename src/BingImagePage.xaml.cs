@@ -117,7 +117,7 @@ namespace TwinsOrNotRobot
             // a left margin of 62.
             ScrollBar.Margin = new Thickness(12 + ((selectIndex) * 25), 0, 0, 0);
             ScrollBar.Visibility = Visibility.Visible;
-            if (searchResult == null || searchResult.Count() == 0)
+            if (searchResult == null || selectIndex >= searchResult.Count())
             {
                 ImageHost.Visibility = Visibility.Collapsed;
             }
@@ -146,6 +146,7 @@ namespace TwinsOrNotRobot
             if(!Utility.IsNetworkAvailable())
             {
                 brNetworkNotFound.Opacity = 1;
+                brNetworkNotFound.Visibility = Visibility.Visible;
             }
             if (!string.IsNullOrWhiteSpace(SearchTextBox.Text))
             {
@@ -227,7 +228,9 @@ namespace TwinsOrNotRobot
         private void Button_Click_UsePic(object sender, RoutedEventArgs e)
         {
             // The URL string is stored in the object-typed image field, and the same FaceEntity
-            // passed in is handed on to OnePhotoPage.
+            // passed in is handed on to OnePhotoPage. An empty slot has nothing to use.
+            if (selectIndex >= this.searchResult.Count())
+                return;
             face.image = this.searchResult[selectIndex].MainImageUrl;
             this.Frame.Navigate(typeof(OnePhotoPage), face);
         }

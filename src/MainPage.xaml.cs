@@ -171,10 +171,10 @@ namespace TwinsOrNotRobot
             FileOpenPickerContinuationEventArgs args = args1 as FileOpenPickerContinuationEventArgs;
             if (args != null)
             {
+                view.Activated -= ViewActivated;
                 if (args.Files.Count == 0) return;
                 pbRequest.Visibility = Windows.UI.Xaml.Visibility.Visible;
                 LoadImage(args.Files[0]);
-                view.Activated -= ViewActivated;
             }
         }
 
@@ -249,14 +249,14 @@ namespace TwinsOrNotRobot
                 }
                 catch (Exception)
                 {
-                    dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
+                    await dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
                     {
                         ShowError();
-                    }).GetResults();
+                    });
                 }
                 finally
                 {
-                    dispatcher.RunAsync(CoreDispatcherPriority.Normal,()=>{
+                    await dispatcher.RunAsync(CoreDispatcherPriority.Normal,()=>{
                         fileStream.Seek(0, SeekOrigin.Begin);
                         var bmpDisplay = new BitmapImage();
                         bmpDisplay.ImageOpened += bmpDisplay_ImageOpened;
@@ -265,7 +265,7 @@ namespace TwinsOrNotRobot
                         imageStream.Dispose();
                         fileStream.Dispose();
                         pbRequest.Visibility = Windows.UI.Xaml.Visibility.Collapsed;
-                    }).GetResults();
+                    });
                 }
             });
         }
@@ -837,7 +837,7 @@ namespace TwinsOrNotRobot
             selectIndex = (int)(sc.HorizontalOffset / SearchResultImage.Width);
             ScrollBar.Margin = new Thickness(selectIndex * (SearchResultImage.Width - ScrollBar.Width) / (SearchReaultPanel.Children.Count - 3), 0, 0, 0);
             ScrollBar.Visibility = Windows.UI.Xaml.Visibility.Visible;
-            if (searchResult == null || searchResult.Count() == 0)
+            if (searchResult == null || selectIndex >= searchResult.Count())
             {
                 ImageHost.Visibility = Windows.UI.Xaml.Visibility.Collapsed;
                 return;
@@ -873,6 +873,7 @@ namespace TwinsOrNotRobot
             if (!Utility.IsNetworkAvailable())
             {
                 brNetworkNotFound.Opacity = 1.0;
+                brNetworkNotFound.Visibility = Windows.UI.Xaml.Visibility.Visible;
             }
             if (!string.IsNullOrWhiteSpace(SearchTextBox.Text))
             {
@@ -898,7 +899,7 @@ namespace TwinsOrNotRobot
                         dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
                         {
                             MessageDialog networkMessageDialog = new MessageDialog(rsLoader.GetString("networkNotFoundTip"));
-                            networkMessageDialog.ShowAsync().GetResults();
+                            networkMessageDialog.ShowAsync();
                         });
                     }
                     await dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
@@ -952,6 +953,8 @@ namespace TwinsOrNotRobot
 
         private void Button_Click_UsePic(object sender, RoutedEventArgs e)
         {
+            if (selectIndex >= searchResult.Count())
+                return;
             StartAnylize(searchResult[selectIndex].MainImageUrl);
         }
 
@@ -984,20 +987,20 @@ namespace TwinsOrNotRobot
                 }
                 catch (Exception)
                 {
-                    dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
+                    await dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
                     {
                         ShowError();
-                    }).GetResults();
+                    });
                 }
                 finally
                 {
-                    dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
+                    await dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
                     {
                         var bmpDisplay = new BitmapImage(new Uri(url));
                         bmpDisplay.ImageOpened += bmpDisplay_ImageOpened;
                         ImageDisplay.Source = bmpDisplay;
                         pbRequest.Visibility = Windows.UI.Xaml.Visibility.Collapsed;
-                    }).GetResults();
+                    });
                 }
             });
         }
@@ -1067,7 +1070,7 @@ namespace TwinsOrNotRobot
 
         private void AddFromPhotoL_Click(object sender, RoutedEventArgs e)
         {
-            proStep = ProcessStep.StepResultImageRightSelect;
+            proStep = ProcessStep.StepResultImageLeftSelect;
             gridLeft.Visibility = gridRight.Visibility = Visibility.Visible;
             LeftImageSelect.Visibility = Visibility.Collapsed;
             detectfaces.faceLeft = null;
@@ -1154,11 +1157,11 @@ namespace TwinsOrNotRobot
                 {
                     dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
                     {
-                        if (!string.IsNullOrWhiteSpace(facebookCount))
+                        if (string.IsNullOrWhiteSpace(facebookCount))
                         {
                             FacebookCountBorder.Visibility = Windows.UI.Xaml.Visibility.Collapsed;
                         }
-                        if (!string.IsNullOrWhiteSpace(twitterCount))
+                        if (string.IsNullOrWhiteSpace(twitterCount))
                         {
                             TwitterCountBorder.Visibility = Windows.UI.Xaml.Visibility.Collapsed;
                         }

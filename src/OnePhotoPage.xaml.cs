@@ -201,24 +201,24 @@ namespace TwinsOrNotRobot
                     }
                     catch
                     {
-                        dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal,
+                        await dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal,
                             new Windows.UI.Core.DispatchedHandler(() =>
                             {
                                 TipTextBlock.Visibility = Visibility.Visible;
                                 TipTextBlock.Text = rsLoader.GetString("Error");
                                 pbRequest.Visibility = Visibility.Collapsed;
-                            })).GetResults();
+                            }));
                     }
                 }
                 finally
                 {
-                    dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal,
+                    await dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal,
                         new Windows.UI.Core.DispatchedHandler(() =>
                         {
                             ProcessFace(faces);
                             stream.Dispose();
                             pbRequest.Visibility = Visibility.Collapsed;
-                        })).GetResults();
+                        }));
                 }
             });
         }
@@ -242,13 +242,13 @@ namespace TwinsOrNotRobot
                 }
                 catch
                 {
-                    dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal,
+                    await dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal,
                         new Windows.UI.Core.DispatchedHandler(() =>
                         {
                             TipTextBlock.Visibility = Visibility.Visible;
                             TipTextBlock.Text = rsLoader.GetString("Error");
                             pbRequest.Visibility = Visibility.Collapsed;
-                        })).GetResults();
+                        }));
                 }
                 await dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal,
                     new Windows.UI.Core.DispatchedHandler(() =>
@@ -344,7 +344,8 @@ namespace TwinsOrNotRobot
             catch
             {
                 TipTextBlock.Visibility = Visibility.Visible;
-                TipTextBlock.Text = rsLoader.GetString("NoFace");
+                TipTextBlock.Text = rsLoader.GetString("Error");
+                pbRequest.Visibility = Visibility.Collapsed;
             }
         }
 
@@ -446,6 +447,7 @@ namespace TwinsOrNotRobot
                         new Windows.UI.Core.DispatchedHandler(async () =>
                         {
                             await bmpDisplay.SetSourceAsync(stream);
+                            stream.Dispose();
                             StartAnylize(file);
                         }));
                 });

@@ -106,11 +106,11 @@ namespace TwinsOrNotRobot
                 {
                     uiDispacther.RunAsync(CoreDispatcherPriority.Normal, () =>
                  {
-                     if (!string.IsNullOrWhiteSpace(facebookCount))
+                     if (string.IsNullOrWhiteSpace(facebookCount))
                      {
                          FacebookCountBorder.Visibility = Visibility.Collapsed;
                      }
-                     if (!string.IsNullOrWhiteSpace(twitterCount))
+                     if (string.IsNullOrWhiteSpace(twitterCount))
                      {
                          TwitterCountBorder.Visibility = Visibility.Collapsed;
                      }

@@ -152,9 +152,9 @@ namespace TwinsOrNotRobot
         {
             this.navigationHelper.OnNavigatedTo(e);
             // The bool in the tuple decides whether the previous back-stack entry is dropped when
-            // this page is reached by a non-New navigation.
+            // this page is reached by a new navigation, so Back skips it.
             this.parameter = e.Parameter as Tuple<bool, Faces>;
-            if (this.parameter.Item1 && e.NavigationMode != NavigationMode.New)
+            if (this.parameter.Item1 && e.NavigationMode == NavigationMode.New)
             {
                 this.Frame.BackStack.RemoveAt(this.Frame.BackStack.Count - 1);
             }

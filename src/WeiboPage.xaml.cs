@@ -99,7 +99,7 @@ namespace TwinsOrNotRobot
 
                 // The image preview is decoded from the file's own stream, so the shown picture is
                 // exactly the file that will be posted.
-                IRandomAccessStreamWithContentType stream = await fileToShare.OpenReadAsync();
+                using IRandomAccessStreamWithContentType stream = await fileToShare.OpenReadAsync();
                 await this.bmpDisplay.SetSourceAsync(stream);
 
             }

@@ -28,6 +28,9 @@ public class FaceTests : PhoneTest
         Assert.Contains("ImageL: Image source=400x300", shown);
         Assert.Contains("ImageR: Image source=200x150", shown);
         Assert.Contains("HelpImprove/0: HyperlinkButton", shown);
+        shown = Do("back");
+        Assert.Contains("navigate: ImageSelectPage (back)", shown);
+        Assert.Contains("stepTwoTip: StackPanel", shown);
     }
 
     [Fact]

@@ -18,6 +18,7 @@ public class MainPageTests : PhoneTest
     public void PhotosFromThePhoneAreComparedOnOnePage()
     {
         Assert.Contains("+ AddFromPhoto: HyperlinkButton \"Choose a photo\"", OpenMainPage());
+        Do("tap AddFromPhoto", "pick");
         Assert.Contains("+ stepTwoTip: TextBlock \"Now choose the second picture.\"", Pick("tap AddFromPhoto", "one.png"));
         var shown = Pick("tap AddFromPhoto", "small.png");
         Assert.Contains("+ ResultTextBolck: TextBlock \"100%\" margin=270,0,0,0", shown);
@@ -45,6 +46,18 @@ public class MainPageTests : PhoneTest
         Assert.Contains("+ ImageL: Image source=" + services.Url + "/images/cat02.png", shown);
         Assert.Contains("+ ImageR: Image source=" + services.Url + "/images/cat03.png", shown);
         Assert.Contains("+ ResultTextBolck: TextBlock \"100%\"", shown);
+    }
+
+    [Fact]
+    public void ASearchWithFewResultsOrAFailedOneDoesNotCrash()
+    {
+        OpenMainPage();
+        Assert.DoesNotContain("crash", Search("dogs")); // one result, the strip centred on an empty slot
+        Assert.DoesNotContain("crash", Do("tap UsePicButton"));
+        Environment.SetEnvironmentVariable("SERVICE_HOST", "http://127.0.0.1:9");
+        var shown = Do("key SearchTextBox Enter");
+        Assert.Contains("dialog: Network not available.", shown);
+        Assert.DoesNotContain("crash", shown);
     }
 
     [Fact]

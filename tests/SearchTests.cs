@@ -40,11 +40,23 @@ public class SearchTests : PhoneTest
     }
 
     [Fact]
+    public void AFailedDetectionByUrlOffersRetry()
+    {
+        Do("tap AddFormBingButton");
+        Search("cat");
+        Environment.SetEnvironmentVariable("SERVICE_HOST", "http://127.0.0.1:9");
+        var shown = Do("tap UsePicButton");
+        Assert.Contains("TipTextBlock: TextBlock \"Something went wrong. Please try again.\"", shown);
+        Assert.Contains("RetryButton: Button", shown);
+    }
+
+    [Fact]
     public void ResultPhotoIsReplacedFromTheSearch()
     {
         Compare();
         Do("tap ImageR", "tap AddFormBingButtonR");
-        Search("dogs");
+        Assert.DoesNotContain("crash", Search("dogs")); // one result, the strip centred on an empty slot
+        Assert.DoesNotContain("crash", Do("tap UsePicButton"));
         Do("scroll sc 0");
         Do("tap UsePicButton", "tap ImageZone/2");
         var shown = Do("tap GoButton");
@@ -70,5 +82,7 @@ public class SearchTests : PhoneTest
         Assert.DoesNotContain("brNetworkNotFound", Do("tap brNetworkNotFound"));
         OnUiThread(() => Assert.Equal(0, setns(home.DangerousGetHandle(), NewNetworkNamespace)));
         Assert.Contains("- brNetworkNotFound", Do("tap brNetworkNotFound"));
+        OnUiThread(() => Assert.Equal(0, unshare(NewNetworkNamespace)));
+        Assert.Contains("+ brNetworkNotFound: Border\n", Search("cat"));
     }
 }

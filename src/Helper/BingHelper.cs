@@ -20,7 +20,7 @@ namespace TwinsOrNotRobot.Helper
         /// </summary>
         public static string DownloadString(string url)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             CultureInfo culture = CultureInfo.CurrentCulture;
             // The Accept-Language header follows the same English-or-Chinese rule as the search
             // page.
@@ -36,7 +36,7 @@ namespace TwinsOrNotRobot.Helper
             client.MaxResponseContentBufferSize = 1024000;
             client.Timeout = TimeSpan.FromSeconds(120);
             // The query travels in the URL, so the POST is sent with no body.
-            HttpResponseMessage response = client.PostAsync(url, null).GetAwaiter().GetResult();
+            using HttpResponseMessage response = client.PostAsync(url, null).GetAwaiter().GetResult();
             response.EnsureSuccessStatusCode();
             return response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
         }

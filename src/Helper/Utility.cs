@@ -65,13 +65,13 @@ namespace TwinsOrNotRobot.Helper
 
 			// Responses over 100 KB fail, and this call blocks the calling thread until the
 			// download ends, up to 120 seconds.
-			var client = new HttpClient() {
+			using var client = new HttpClient() {
 				MaxResponseContentBufferSize = 1024 * 100,
 				Timeout = TimeSpan.FromSeconds(120)
 			};
 
 			// Get the response.
-			HttpResponseMessage response = client.GetAsync(ServiceUrl(url)).GetAwaiter().GetResult();
+			using HttpResponseMessage response = client.GetAsync(ServiceUrl(url)).GetAwaiter().GetResult();
 			response.EnsureSuccessStatusCode();
 
 			return response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
@@ -82,7 +82,7 @@ namespace TwinsOrNotRobot.Helper
 				// The request is sent when at least one stream is present; a missing side is
 				// simply left out of the form.
 				if(streamImageL != null || streamImageR != null) {
-					var httpClient = new System.Net.Http.HttpClient();
+					using var httpClient = new System.Net.Http.HttpClient();
 					var culture = System.Globalization.CultureInfo.CurrentCulture;
 					// Any culture whose English name contains "English" asks for en-US; every
 					// other culture asks for zh-CN.
@@ -92,7 +92,7 @@ namespace TwinsOrNotRobot.Helper
 						httpClient.DefaultRequestHeaders.AcceptLanguage.Add(new System.Net.Http.Headers.StringWithQualityHeaderValue("zh-CN"));
 					}
 
-					var content = new MultipartFormDataContent();
+					using var content = new MultipartFormDataContent();
 
 					if(streamImageL != null) {
 						// Rewind each stream so an earlier read does not leave an empty or partial
@@ -106,7 +106,7 @@ namespace TwinsOrNotRobot.Helper
 						content.Add(new StreamContent(streamImageR), "uploadImgR", "uploadImgR.jpg");
 					}
 
-					var httpResponse = await httpClient.PostAsync(ServiceUrl(fileUploadUrl), content);
+					using var httpResponse = await httpClient.PostAsync(ServiceUrl(fileUploadUrl), content);
 					return httpResponse.IsSuccessStatusCode;
 				}
 				return false;

@@ -45,11 +45,11 @@ namespace Windows.Foundation
         TaskAwaiter IAsyncAction.GetAwaiter() => ((Task)task).GetAwaiter();
         void IAsyncAction.GetResults() => GetResults();
 
-        /// <summary>As on the platform, the results can be read once the operation is done; off the UI
-        /// thread this waits for it, on the UI thread an unfinished operation is an error.</summary>
+        /// <summary>As on the platform, the results can be read once the operation is done; reading them
+        /// before is an error, on any thread.</summary>
         public T GetResults()
         {
-            if (!task.IsCompleted && Windows.UI.Core.CoreWindow.GetForCurrentThread() != null)
+            if (!task.IsCompleted)
                 throw new InvalidOperationException("The operation has not completed.");
             return task.GetAwaiter().GetResult();
         }

@@ -54,7 +54,8 @@ namespace Windows.UI.Popups
         public IAsyncOperation<IUICommand> ShowAsync()
         {
             Handset.Current.Say("dialog: " + content);
-            return Async.Done<IUICommand>(null);
+            // the user closes it on the UI thread's next turn, as ShowAsync returns while it is open
+            return Async.From(Handset.Current.Ui.Run(() => { }).ContinueWith(t => (IUICommand)null));
         }
     }
 }
