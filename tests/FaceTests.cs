@@ -1,7 +1,7 @@
 using TwinsOrNotRobot;
 using Xunit;
 
-/// <summary>The pages flow: detect, choose, compare (jobs 2, 4 to 8, 17).</summary>
+/// <summary>The pages flow: detect, choose, compare.</summary>
 public class FaceTests : PhoneTest
 {
     public FaceTests(Services services) : base(services) { }

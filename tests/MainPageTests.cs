@@ -1,6 +1,6 @@
 using Xunit;
 
-/// <summary>MainPage's one-page flow, reached by Try another, and the back button (jobs 13 to 15, 18).</summary>
+/// <summary>MainPage's one-page flow, reached by Try another, and the back button.</summary>
 public class MainPageTests : PhoneTest
 {
     public MainPageTests(Services services) : base(services) { }

@@ -4,7 +4,7 @@ using Windows.UI.Core;
 using Windows.UI.Xaml;
 using Xunit;
 
-/// <summary>A photo from the web image search (jobs 3, 7 and 16).</summary>
+/// <summary>A photo from the web image search.</summary>
 public class SearchTests : PhoneTest
 {
     public SearchTests(Services services) : base(services) { }

@@ -1,6 +1,6 @@
 using Xunit;
 
-/// <summary>Sharing and saving the result under an English culture (jobs 9 to 13).</summary>
+/// <summary>Sharing and saving the result under an English culture.</summary>
 public class ShareTests : PhoneTest
 {
     public ShareTests(Services services) : base(services) { }
@@ -69,7 +69,7 @@ public class ShareTests : PhoneTest
     }
 }
 
-/// <summary>The shares of other cultures (jobs 9 and 19).</summary>
+/// <summary>The shares of other cultures.</summary>
 public class ChineseShareTests : PhoneTest
 {
     public ChineseShareTests(Services services) : base(services, "zh-CN") { }
