@@ -115,7 +115,7 @@ namespace TwinsOrNotRobot
             selectIndex = (int)(sc.HorizontalOffset / ImageWidth);
             // The indicator moves 25 pixels per cell from a 12 pixel start, so index 2 puts it at
             // a left margin of 62.
-            ScrollBar.Margin = new Thickness(12 + ((selectIndex) * 25), 0, 0, 0);
+            ScrollBar.Margin = new Thickness(12 + selectIndex * 25, 0, 0, 0);
             ScrollBar.Visibility = Visibility.Visible;
             if (searchResult == null || selectIndex >= searchResult.Count())
             {
@@ -177,10 +177,10 @@ namespace TwinsOrNotRobot
                     {
                         // The dialog is not awaited, so the strip update below still runs and
                         // hides the progress bar after a failure.
-                        var tipTask = dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => 
+                        dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => 
                         {
                             MessageDialog msg = new MessageDialog(rsLoader.GetString("networkNotFoundTip"));
-                            var showTask = msg.ShowAsync();
+                            msg.ShowAsync();
                         });
                     }
                     await dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>

@@ -297,12 +297,12 @@ namespace TwinsOrNotRobot
             int height = (int)(bitmap.PixelHeight * resize);
             imageSize = new Size(width, height);
             face.imageSize = imageSize;
-            WriteableBitmap writableBitmap = new WriteableBitmap((int)bitmap.PixelWidth, (int)bitmap.PixelHeight);
+            WriteableBitmap writableBitmap = new WriteableBitmap(bitmap.PixelWidth, bitmap.PixelHeight);
             writableBitmap.SetSource(stream.AsRandomAccessStream());
-            var stream2 = new InMemoryRandomAccessStream();
-            WriteableBitmap writableBitmapNew2 = writableBitmap.Resize(width, height, WriteableBitmapExtensions.Interpolation.Bilinear);
-            await writableBitmapNew2.ToStreamAsJpeg(stream2);
-            return stream2.AsStream();
+            var jpegStream = new InMemoryRandomAccessStream();
+            WriteableBitmap resizedBitmap = writableBitmap.Resize(width, height, WriteableBitmapExtensions.Interpolation.Bilinear);
+            await resizedBitmap.ToStreamAsJpeg(jpegStream);
+            return jpegStream.AsStream();
         }
 
         private void ShowError()
@@ -472,8 +472,7 @@ namespace TwinsOrNotRobot
             pbRequest.Visibility = Windows.UI.Xaml.Visibility.Visible;
             try
             {
-                var similar = await fsClient.VerifyAsync(detectfaces.faceLeft.faceSelected.FaceId, detectfaces.faceRight.faceSelected.FaceId);
-                detectfaces.result = similar;
+                detectfaces.result = await fsClient.VerifyAsync(detectfaces.faceLeft.faceSelected.FaceId, detectfaces.faceRight.faceSelected.FaceId);
                 ClearCanvas();
                 proStep = ProcessStep.StepResult;
                 ShowProcess();
@@ -614,10 +613,10 @@ namespace TwinsOrNotRobot
                 {
                     using (var stream =await ((StorageFile)detectfaces.faceLeft.image).OpenReadAsync())
                     {
-                        var imageSource1 = new BitmapImage();
-                        imageSource1.SetSource(stream);
-                        imageSource1.ImageOpened += ImageL_ImageOpened;
-                        ImageL.Source = imageSource1;
+                        var imageSource = new BitmapImage();
+                        imageSource.SetSource(stream);
+                        imageSource.ImageOpened += ImageL_ImageOpened;
+                        ImageL.Source = imageSource;
                     }
                 }
                 else
@@ -634,10 +633,10 @@ namespace TwinsOrNotRobot
                 {
                     using (var stream = await ((StorageFile)detectfaces.faceRight.image).OpenReadAsync())
                     {
-                        var imageSource1 = new BitmapImage();
-                        imageSource1.SetSource(stream);
-                        imageSource1.ImageOpened += ImageR_ImageOpened;
-                        ImageR.Source = imageSource1;
+                        var imageSource = new BitmapImage();
+                        imageSource.SetSource(stream);
+                        imageSource.ImageOpened += ImageR_ImageOpened;
+                        ImageR.Source = imageSource;
                     }
                 }
                 else
@@ -1208,8 +1207,7 @@ namespace TwinsOrNotRobot
                 System.Uri uri = new System.Uri(path);
                 StorageFile file = await StorageFile.GetFileFromApplicationUriAsync(uri);
                 if (file == null) return null;
-                byte[] bytes = await readFromFile(file);
-                return bytes;
+                return await readFromFile(file);
             }
             catch (Exception e)
             {
@@ -1222,7 +1220,6 @@ namespace TwinsOrNotRobot
             StorageFile file = await Utility.CaptureUIElementAsHistory(MainGrid);
             string appid = "YOUR_WEIXIN_APP_ID";
             int type = SendMessageToWX.Req.WXSceneSession;
-            WXBaseMessage message = null;
             WXImageMessage imageMessasge = new WXImageMessage();
             imageMessasge.Title = rsLoader.GetString("ShareToWeixinTitle");
             imageMessasge.Description = rsLoader.GetString("ShareToWeixinDescription");
@@ -1230,16 +1227,14 @@ namespace TwinsOrNotRobot
             imageMessasge.ThumbData = pic;
             byte[] bitmap = await readFromFile(file);
             imageMessasge.ImageData = bitmap;
-            message = imageMessasge;
             try
             {
-                SendMessageToWX.Req wxApiReq = new SendMessageToWX.Req(message, type);
+                SendMessageToWX.Req wxApiReq = new SendMessageToWX.Req(imageMessasge, type);
                 var wxApi = WXAPIFactory.CreateWXAPI(appid);
                 wxApi.SendReq(wxApiReq, "wechat");
             }catch(WXException)
             {
-                MessageDialog dialog = null;
-                dialog = new MessageDialog(rsLoader.GetString("ShareFailed"));
+                MessageDialog dialog = new MessageDialog(rsLoader.GetString("ShareFailed"));
                 dialog.ShowAsync();
             }
         }

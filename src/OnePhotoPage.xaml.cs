@@ -161,14 +161,14 @@ namespace TwinsOrNotRobot
             imageSize = new Size(newWidth, newheight);
             face.imageSize = imageSize;
             
-            var bmp1 = new WriteableBitmap(bmpDisplay.PixelWidth, bmpDisplay.PixelHeight);
-            bmp1.SetSource(stream.AsRandomAccessStream());
+            var writableBitmap = new WriteableBitmap(bmpDisplay.PixelWidth, bmpDisplay.PixelHeight);
+            writableBitmap.SetSource(stream.AsRandomAccessStream());
 
-            var stream1 = new InMemoryRandomAccessStream();
-            var bmp = bmp1.Resize(newWidth, newheight, WriteableBitmapExtensions.Interpolation.Bilinear);
-            await bmp.ToStreamAsJpeg(stream1);
+            var jpegStream = new InMemoryRandomAccessStream();
+            var resizedBitmap = writableBitmap.Resize(newWidth, newheight, WriteableBitmapExtensions.Interpolation.Bilinear);
+            await resizedBitmap.ToStreamAsJpeg(jpegStream);
 
-            return stream1.AsStream();
+            return jpegStream.AsStream();
         }
 
         /// <summary>

@@ -48,10 +48,6 @@ namespace TwinsOrNotRobot
             this.navigationHelper.LoadState += NavigationHelper_LoadState;
             this.navigationHelper.SaveState += NavigationHelper_SaveState;
             view = Windows.ApplicationModel.Core.CoreApplication.GetCurrentView();
-
-            System.Globalization.CultureInfo ci = System.Globalization.CultureInfo.CurrentCulture;
-            string s=ci.EnglishName;
-            bool bEn=s.Contains("English");
         }
 
         /// <summary>
@@ -70,7 +66,6 @@ namespace TwinsOrNotRobot
         private void NavigationHelper_SaveState(object sender, HowOld.Common.SaveStateEventArgs e)
         {
         }
-#pragma warning restore 4014
 
 
         private void  DrawFaceRect(FaceEntity face,Image imageDisplay,BitmapImage bmpDisplay,Grid imageZone, FaceRectangle faceRectangle)
@@ -272,10 +267,7 @@ namespace TwinsOrNotRobot
         {
             var file = await TwinsOrNotRobot.Helper.Utility.CaptureUIElementAsHistory(ShareZone);
 
-            // Scene 0 is passed to the WeChat request as the target scene.
             var appID = "YOUR_WECHAT_APP_ID";
-            int mTargetScene = 0;
-            MicroMsg.sdk.WXBaseMessage msg = null;
 
             MicroMsg.sdk.WXImageMessage Imgpara = new MicroMsg.sdk.WXImageMessage();
 
@@ -292,11 +284,9 @@ namespace TwinsOrNotRobot
             
             Imgpara.ImageData = bytesImages;
 
-            msg = Imgpara;
-
             try
             {
-                var req = new MicroMsg.sdk.SendMessageToWX.Req(msg, mTargetScene);
+                var req = new MicroMsg.sdk.SendMessageToWX.Req(Imgpara, MicroMsg.sdk.SendMessageToWX.Req.WXSceneSession);
 
                 var api = MicroMsg.sdk.WXAPIFactory.CreateWXAPI(appID);
 
@@ -304,8 +294,7 @@ namespace TwinsOrNotRobot
             }
             catch (MicroMsg.sdk.WXException ex)
             {
-                MessageDialog msgboxSendFailed = null;
-                msgboxSendFailed = new MessageDialog(rsLoader.GetString("ShareFailed"));
+                MessageDialog msgboxSendFailed = new MessageDialog(rsLoader.GetString("ShareFailed"));
                 msgboxSendFailed.ShowAsync();
             }
         }
@@ -316,14 +305,13 @@ namespace TwinsOrNotRobot
         {
             try
             {
-                var Uri = new System.Uri(path);
-                var file1 = await StorageFile.GetFileFromApplicationUriAsync(Uri);
-                if (file1 == null)
+                var uri = new System.Uri(path);
+                var file = await StorageFile.GetFileFromApplicationUriAsync(uri);
+                if (file == null)
                 {
                     return null;
                 }
-                var bytes = await readFromFile(file1);
-                return bytes;
+                return await readFromFile(file);
                 
             }
             catch (System.Exception ex)

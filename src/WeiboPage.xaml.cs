@@ -160,17 +160,15 @@ namespace TwinsOrNotRobot
             // The SDK reads the picture from this path, so the file has to stay at that location
             // until the request completes.
             obj.PicPath = fileToShare.Path;
-            CmdPostMsgWithPic responseObj = obj;
 
             // The request is sent as a Write request because it creates a new post.
             SdkRequestType requestType = SdkRequestType.Write;
 
             SdkNetEngine engine = new SdkNetEngine();
 
-            SdkResponse response = await engine.RequestCmd(requestType, responseObj);
-            SdkResponse resp1 = response as SdkResponse;
+            SdkResponse response = await engine.RequestCmd(requestType, obj);
             MessageDialog dlg = null;
-            if (resp1.errCode == SdkErrCode.Errcode_Success)
+            if (response.errCode == SdkErrCode.Errcode_Success)
             {
                 dlg = new MessageDialog(resourceLoader.GetString("ShareSuccess"));
                 // On success, navigation back starts before the dialog is shown, so the message
@@ -181,7 +179,7 @@ namespace TwinsOrNotRobot
             {
                 // The service's response content is appended to the failure text so the user can
                 // see why the post failed.
-                dlg = new MessageDialog(resourceLoader.GetString("ShareFailed") + resp1.content);
+                dlg = new MessageDialog(resourceLoader.GetString("ShareFailed") + response.content);
 
             }
             await dlg.ShowAsync();

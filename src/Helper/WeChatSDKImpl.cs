@@ -17,10 +17,7 @@ namespace TwinsOrNotRobot.Helper
             if (request != null)
             {
                 lastRequest = request;
-                string wechartAppID = ConstString.APPID;
-                WXBaseMessage message = null;
-
-                message = new WXTextMessage
+                WXBaseMessage message = new WXTextMessage
                 {
                     Title = "text",
                     ThumbData = null,
@@ -31,7 +28,7 @@ namespace TwinsOrNotRobot.Helper
                 {
                     GetMessageFromWX.Resp response = new GetMessageFromWX.Resp(lastRequest.Transaction,
                         lastRequest.Username, message);
-                    IWXAPI api = WXAPIFactory.CreateWXAPI(wechartAppID);
+                    IWXAPI api = WXAPIFactory.CreateWXAPI(ConstString.APPID);
                     api.SendResp(response, "wechat");
                 }
                 catch (WXException)
